@@ -16,6 +16,13 @@ namespace ImageUploadApp {
 
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
+            // Nothing to upload until a folder is chosen; the buttons stay as they are.
+            if (filesInFolder == null)
+            {
+                folder_txtblock.Text = "Please select a folder.";
+                return;
+            }
+
             uploadBtn.Visibility = System.Windows.Visibility.Collapsed;
             cancelBtn.Visibility = System.Windows.Visibility.Visible;
             txtblock_done.Visibility = System.Windows.Visibility.Hidden;
@@ -50,17 +57,19 @@ namespace ImageUploadApp {
                 System.UriBuilder uriBuilder = new System.UriBuilder(ImageUploadApp.Properties.Settings.Default.url);
                 uriBuilder.Path = "/api/imageupload/exist";
 
-                System.Net.WebClient client = new System.Net.WebClient();
+                using System.Net.WebClient client = new System.Net.WebClient();
                 client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
                 client.Headers.Add("apikey", Properties.Settings.Default.apikey);
-                string response = client.UploadString(uriBuilder.Uri.ToString(), "filename=" + fi.Name);
+                string response = client.UploadString(uriBuilder.Uri.ToString(), "filename=" + System.Net.WebUtility.UrlEncode(fi.Name));
 
                 // The exist check is retried only once after a 100 ms pause. Any answer other than
                 // "false" counts as already uploaded, and the file is skipped.
                 if (response == "retry")
                 {
                     System.Threading.Thread.Sleep(100);
-                    response = client.UploadString(uriBuilder.Uri.ToString(), "filename=" + fi.Name);
+                    // WebClient drops the Content-Type header after each request, so it is set again.
+                    client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                    response = client.UploadString(uriBuilder.Uri.ToString(), "filename=" + System.Net.WebUtility.UrlEncode(fi.Name));
                 }
 
                 if (response == "false")
@@ -75,8 +84,14 @@ namespace ImageUploadApp {
                         string tempName = System.IO.Path.Combine(tempFolderName, fi.Name);
                         var jtw = new JpegTranWrapper();
                         jtw.Optimize(fullName, tempName);
-                        uploadFile(uriBuilder, tempName);
-                        System.IO.File.Delete(tempName);
+                        try
+                        {
+                            uploadFile(uriBuilder, tempName);
+                        }
+                        finally
+                        {
+                            System.IO.File.Delete(tempName);
+                        }
                     }
                     else
                     {
@@ -90,19 +105,23 @@ namespace ImageUploadApp {
                     progressbar_upload.Value++;
                 });
 
-                // Break stops new iterations from starting, but files already being processed
+                // Stop keeps new iterations from starting, but files already being processed
                 // still finish, so a few more uploads may follow a cancel.
                 if (cancelExecution == true)
                 {
-                    loopstate.Break();
+                    loopstate.Stop();
                 }
             })).ContinueWith(t => {
 
-                // Runs whether the loop finished, was broken or faulted, so the buttons and ring
-                // are always restored. "Done!" shows only when every file was counted.
+                // Runs whether the loop finished, was stopped or faulted, so the buttons and ring
+                // are always restored. "Done!" shows only when every file was counted, and a fault
+                // shows its error.
                 this.txtblock_done.Dispatcher.Invoke(() => {
                     if (progressbar_upload.Value == progressbar_upload.Maximum)
                         txtblock_done.Visibility = System.Windows.Visibility.Visible;
+
+                    if (t.IsFaulted)
+                        folder_txtblock.Text = t.Exception.GetBaseException().Message;
 
                     uploadBtn.Visibility = System.Windows.Visibility.Visible;
                     cancelBtn.Visibility = System.Windows.Visibility.Collapsed;
@@ -256,15 +275,16 @@ namespace ImageUploadApp {
 
         private string TestSettings(string apikey, string url)
         {
-            System.UriBuilder uriBuilder = new System.UriBuilder(url);
-            uriBuilder.Path = "/api/imageupload/exist";
-
-            System.Net.WebClient client = new System.Net.WebClient();
-            client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-            client.Headers.Add("apikey", apikey);
-
             try
             {
+                // A malformed URL throws here and is reported below as a wrong URL.
+                System.UriBuilder uriBuilder = new System.UriBuilder(url);
+                uriBuilder.Path = "/api/imageupload/exist";
+
+                System.Net.WebClient client = new System.Net.WebClient();
+                client.Headers[System.Net.HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                client.Headers.Add("apikey", apikey);
+
                 // The exist endpoint is used as a credential probe. Both a bare and a JSON-quoted
                 // true are accepted.
                 string responseString = client.UploadString(uriBuilder.Uri.ToString(), "filename=api.test");
