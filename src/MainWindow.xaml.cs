@@ -221,9 +221,8 @@ namespace ImageUploadApp {
             }
             else
             {
-                string test_result = TestSettings(txtbox_apikey.Text, txtbox_url.Text);
-                info_txtblock.Text = test_result;
-        }
+                info_txtblock.Text = TestSettings(txtbox_apikey.Text, txtbox_url.Text);
+            }
         }
 
         private void config_btn_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -235,13 +234,12 @@ namespace ImageUploadApp {
                 // the first part and the URL the second.
                 if (clipboard.Contains('¤'))
                 {
-        txtbox_oneline.Text = clipboard;
+                    txtbox_oneline.Text = clipboard;
 
                     string[] text = clipboard.Trim().Split('¤');
                     txtbox_apikey.Text = text[0];
                     txtbox_url.Text = text[1];
-                    string test_result = TestSettings(text[0], text[1]);
-                    info_txtblock.Text = test_result;
+                    info_txtblock.Text = TestSettings(text[0], text[1]);
                 }
                 else
                 {
@@ -261,8 +259,7 @@ namespace ImageUploadApp {
                 }
                 txtbox_apikey.Text = text[0];
                 txtbox_url.Text = text[1];
-                string test_result = TestSettings(text[0], text[1]);
-                info_txtblock.Text = test_result;
+                info_txtblock.Text = TestSettings(text[0], text[1]);
             }
         }
 
